@@ -1,0 +1,5 @@
+using System.Windows;
+
+namespace ValmeRia.App;
+
+public partial class App : Application;
