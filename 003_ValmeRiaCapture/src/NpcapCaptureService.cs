@@ -52,7 +52,7 @@ public sealed class NpcapCaptureService : IPacketCaptureService, IDisposable {
 
     private void OnPacket(object sender, PacketCapture e) {
         var p = e.GetPacket();
-        PacketCaptured?.Invoke(this, new CapturedPacket(p.Timeval.Date, p.Data.Length, p.Data));
+        PacketCaptured?.Invoke(this, new CapturedPacket(p.Timeval.Date.ToLocalTime(), p.Data.Length, p.Data));
     }
 
     public void Stop() {
