@@ -128,9 +128,14 @@ internal static class PacketDecoder
 
     private static string Service(int a, int b)
     {
-        // The source port wins only if it is below 1024; otherwise the destination is used, so
-        // 51000 to 443 gives HTTPS and 3306 to 50000 gives nothing.
-        int port = a < 1024 ? a : b;
+        // The source port is tried first only if it is below 1024, then the other port, so
+        // 51000 to 443 and 443 to 51000 give HTTPS, and 3306 to 50000 gives MySQL.
+        string name = Name(a < 1024 ? a : b);
+        return name.Length > 0 ? name : Name(a < 1024 ? b : a);
+    }
+
+    private static string Name(int port)
+    {
         return port switch
         {
             20 => "FTP data", 21 => "FTP", 22 => "SSH", 23 => "Telnet", 25 => "SMTP", 53 => "DNS",
