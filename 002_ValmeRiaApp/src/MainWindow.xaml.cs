@@ -97,10 +97,10 @@ public partial class MainWindow : Window
     private bool FilterPacket(object item)
     {
         if (item is not Row r) return false;
-        // The protocol text comes from the ComboBoxItem content, so the items in the XAML must use
-        // the same protocol names that the decoder produces.
+        // The protocol text comes from the ComboBoxItem content. The decoder names DNS and HTTP in
+        // Info, not Protocol, so an item matches either of the two.
         var protocol = (ProtocolFilter.SelectedItem as ComboBoxItem)?.Content?.ToString() ?? "All";
-        if (protocol != "All" && !r.Protocol.Equals(protocol, StringComparison.OrdinalIgnoreCase)) return false;
+        if (protocol != "All" && !r.Protocol.Equals(protocol, StringComparison.OrdinalIgnoreCase) && !r.Info.Equals(protocol, StringComparison.OrdinalIgnoreCase)) return false;
         var address = AddressFilter.Text.Trim();
         if (address.Length > 0 && !r.Source.Contains(address, StringComparison.OrdinalIgnoreCase) && !r.Destination.Contains(address, StringComparison.OrdinalIgnoreCase)) return false;
         var port = PortFilter.Text.Trim();
@@ -276,9 +276,8 @@ public partial class MainWindow : Window
             var packets = PcapFile.Load(dialog.FileName);
             rows.Clear();
             count = 0;
-            // httpFiles and the stream list are not cleared here. AddPacket rebuilds them on every
-            // packet while capture is stopped, which replaces them. An empty file leaves the old
-            // lists in place.
+            // httpFiles and the stream list are rebuilt after the packets below, so an empty file
+            // also replaces them.
             tcpStreams.Clear();
             RawText.Clear();
             DetailsTree.Items.Clear();
@@ -286,6 +285,10 @@ public partial class MainWindow : Window
             // packets of a large file stay in the list, but the status text reports the full count
             // from the file.
             foreach (var packet in packets) AddPacket(packet);
+            RefreshStreams();
+            RefreshHttpFiles();
+            UpdateTrafficSummary();
+            UpdateCounts();
             StatusText.Text = $"Opened {packets.Count:N0} packets from {Path.GetFileName(dialog.FileName)}";
         }
         catch (Exception ex)
