@@ -276,8 +276,9 @@ public partial class MainWindow : Window
             var packets = PcapFile.Load(dialog.FileName);
             rows.Clear();
             count = 0;
-            // httpFiles and the stream list are rebuilt after the packets below, so an empty file
-            // also replaces them.
+            // httpFiles and the stream list are not cleared here. AddPacket rebuilds them on every
+            // packet while capture is stopped, which replaces them; an empty file has no packet, so
+            // they are rebuilt once below.
             tcpStreams.Clear();
             RawText.Clear();
             DetailsTree.Items.Clear();
@@ -285,10 +286,13 @@ public partial class MainWindow : Window
             // packets of a large file stay in the list, but the status text reports the full count
             // from the file.
             foreach (var packet in packets) AddPacket(packet);
-            RefreshStreams();
-            RefreshHttpFiles();
-            UpdateTrafficSummary();
-            UpdateCounts();
+            if (packets.Count == 0)
+            {
+                RefreshStreams();
+                RefreshHttpFiles();
+                UpdateTrafficSummary();
+                UpdateCounts();
+            }
             StatusText.Text = $"Opened {packets.Count:N0} packets from {Path.GetFileName(dialog.FileName)}";
         }
         catch (Exception ex)
