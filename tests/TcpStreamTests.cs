@@ -60,14 +60,15 @@ public class TcpStreamTests
         tracker.Add(Frames.Segment(true, 1,
             "HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: 5\r\n\r\nhello" +
             "HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\nContent-Disposition: attachment; filename=\"a/b.pdf\"\r\n\r\n4\r\nWiki\r\n5\r\npedia\r\n0\r\n\r\n" +
+            "HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n7FFFFFFF\r\nabc\r\n" +
             "HTTP/1.1 206 Partial\r\nContent-Length: 10\r\n\r\n1234"), Time);
 
         var objects = HttpFileExtractor.Extract(tracker.Streams);
 
-        Assert.Equal(["http-object-1.html", "a_b.pdf", "http-object-3.bin"], objects.Select(o => o.FileName));
-        Assert.Equal(["hello", "Wikipedia", "1234"], objects.Select(o => Text(o.Data)));
-        Assert.Equal(["Complete", "Complete", "Partial"], objects.Select(o => o.Status));
-        Assert.Equal([200, 200, 206], objects.Select(o => o.StatusCode));
+        Assert.Equal(["http-object-1.html", "a_b.pdf", "http-object-3.bin", "http-object-4.bin"], objects.Select(o => o.FileName));
+        Assert.Equal(["hello", "Wikipedia", "", "1234"], objects.Select(o => Text(o.Data)));
+        Assert.Equal(["Complete", "Complete", "Partial", "Partial"], objects.Select(o => o.Status));
+        Assert.Equal([200, 200, 200, 206], objects.Select(o => o.StatusCode));
         Assert.All(objects, o => Assert.Equal("127.0.0.2:80 → 127.0.0.1:50000", o.Direction));
     }
 }

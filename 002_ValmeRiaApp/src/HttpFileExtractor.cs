@@ -209,8 +209,9 @@ internal static class HttpFileExtractor
                 break;
             }
             // A chunk cut off by the capture ends decoding. The body holds only the whole chunks
-            // so far and stays incomplete.
-            if (off + size + 2 > d.Length) break;
+            // so far and stays incomplete. Comparing with the bytes left keeps a huge size from
+            // overflowing the sum.
+            if (size > d.Length - off - 2) break;
             stream.Write(d, off, size);
             off += size;
             // The bounds check above guarantees these two indexes exist. A missing CRLF after the
