@@ -54,8 +54,10 @@ internal static class PacketDecoder
         {
             $"Source: {src}", $"Destination: {dst}", $"Header length: {ihl} bytes", $"TTL: {d[o + 8]}", $"Protocol: {protocol}"
         }));
-        // Options are skipped by starting the transport layer at o + ihl rather than o + 20.
-        return Transport(d, o + ihl, protocol, src, dst, g);
+        // Options are skipped by starting the transport layer at o + ihl rather than o + 20. A
+        // later fragment (nonzero offset) holds no transport header, so it gets the generic row.
+        bool laterFragment = (U16(d, o + 6) & 0x1FFF) != 0;
+        return Transport(d, laterFragment ? d.Length : o + ihl, protocol, src, dst, g);
     }
 
     private static DecodedPacket IPv6(byte[] d, int o, List<DetailGroup> g)

@@ -46,6 +46,8 @@ internal sealed class TcpStreamTracker
             if (d.Length < offset + 20) return false;
             int ihl = (d[offset] & 0x0F) * 4;
             if (ihl < 20 || d.Length < offset + ihl) return false;
+            // A later fragment (nonzero offset) holds no TCP header.
+            if ((U16(d, offset + 6) & 0x1FFF) != 0) return false;
             protocol = d[offset + 9];
             s = new IPAddress(d.AsSpan(offset + 12, 4)).ToString();
             t = new IPAddress(d.AsSpan(offset + 16, 4)).ToString();
