@@ -70,7 +70,7 @@ internal static class PcapFile
             var packet = data.AsSpan(offset, (int)captured).ToArray();
             offset += (int)captured;
             var time = DateTimeOffset.FromUnixTimeSeconds(seconds).UtcDateTime
-                .AddTicks(nanoseconds ? fraction / 100 : fraction * 10L).ToLocalTime();
+                .AddTicks(nanoseconds ? fraction / TimeSpan.NanosecondsPerTick : fraction * TimeSpan.TicksPerMicrosecond).ToLocalTime();
             result.Add(new CapturedPacket(time, packet.Length, packet));
         }
         return result;
