@@ -27,7 +27,7 @@ public partial class MainWindow : Window
         Packets.ItemsSource = rows;
         packetView = CollectionViewSource.GetDefaultView(rows);
         packetView.Filter = FilterPacket;
-        capture.PacketCaptured += Packet;
+        capture.PacketCaptured += Capture_PacketCaptured;
         Loaded += (_, _) => RefreshAdapters();
         Closing += MainWindow_Closing;
         Closed += (_, _) => capture.Dispose();
@@ -59,7 +59,7 @@ public partial class MainWindow : Window
     /// the dispatcher. Invoke blocks the capture callback until the packet has been added, so
     /// packets are added one at a time and in arrival order.
     /// </summary>
-    private void Packet(object? s, CapturedPacket p) => Dispatcher.Invoke(() => AddPacket(p));
+    private void Capture_PacketCaptured(object? s, CapturedPacket p) => Dispatcher.Invoke(() => AddPacket(p));
 
     private void AddPacket(CapturedPacket p)
     {

@@ -149,7 +149,7 @@ internal static class PacketDecoder
         };
     }
 
-    private static DecodedPacket Unknown(string i) => new("Unknown", "", "", "", "", i, new[]{new DetailGroup("Packet", new[]{i})});
+    private static DecodedPacket Unknown(string info) => new("Unknown", "", "", "", "", info, new[]{new DetailGroup("Packet", new[]{info})});
     private static ushort U16(byte[] d, int o) => (ushort)((d[o] << 8) | d[o + 1]);
     /// <summary>
     /// The shift of d[o] into bit 31 goes through int, and the uint cast restores the unsigned

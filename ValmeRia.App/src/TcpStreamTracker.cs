@@ -78,9 +78,9 @@ internal sealed class TcpStreamTracker
         if (tcpHeader < 20 || d.Length < offset + tcpHeader) return false;
         flags = d[offset + 13];
         // Clamping at zero covers an IP length shorter than the headers, giving an empty payload.
-        int payloadLength2 = Math.Max(0, ipEnd - (offset + tcpHeader));
-        if (payloadLength2 > 0)
-            payload = d.AsSpan(offset + tcpHeader, payloadLength2).ToArray();
+        int tcpPayloadLength = Math.Max(0, ipEnd - (offset + tcpHeader));
+        if (tcpPayloadLength > 0)
+            payload = d.AsSpan(offset + tcpHeader, tcpPayloadLength).ToArray();
         return true;
     }
 

@@ -11,12 +11,12 @@ public sealed class NpcapCaptureService : IPacketCaptureService, IDisposable {
     public bool IsCapturing => device?.Started == true;
 
     public IReadOnlyList<NetworkAdapter> GetAdapters() {
-        var windows = NetworkInterface.GetAllNetworkInterfaces();
+        var interfaces = NetworkInterface.GetAllNetworkInterfaces();
         return CaptureDeviceList.Instance.Select((d, i) => {
             var guid = ExtractGuid(d.Name);
             // Npcap device names embed the Windows interface GUID in braces, which is matched
             // against NetworkInterface.Id to get the friendly name and addresses.
-            var nic = windows.FirstOrDefault(n => guid != null && n.Id.Equals(guid, StringComparison.OrdinalIgnoreCase));
+            var nic = interfaces.FirstOrDefault(n => guid != null && n.Id.Equals(guid, StringComparison.OrdinalIgnoreCase));
             string? friendly = nic?.Name;
             if (string.IsNullOrWhiteSpace(friendly))
                 friendly = string.IsNullOrWhiteSpace(d.Description) ? d.Name : d.Description;
